@@ -2,6 +2,8 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.OAuth;
+using HyperV_Agent;
+using HyperV_Installer_Setup_Project;
 
 
 namespace HyperVAgent.App_Start

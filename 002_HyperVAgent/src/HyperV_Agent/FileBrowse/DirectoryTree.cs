@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using HyperVAgent.Extenstions;
 using NLog;
 
 namespace HyperV_Agent.FileBrowse

@@ -9,7 +9,7 @@ using DiscUtils;
 using HyperVAgent.Logging;
 using HyperV_Agent.Utilities;
 using NLog;
-using Snappy;
+using Snappier;
 
 namespace HyperV_Agent.FileTransfer
 {

@@ -1,5 +1,4 @@
 using HyperVAgent.Wmi;
-using HyperVAgent.model.vmMgmt;
 
 namespace HyperVAgent.InstantRestore.Models
 {
