@@ -22,7 +22,7 @@ namespace HyperVAgent
 
                 x.SetDescription("Web api exposing communication with Microsoft Hyper-V for backup purposes");
                 x.SetDisplayName("Hyper-V Agent");
-                x.SetServiceName("Hyper-V Agent");
+                x.SetServiceName("HyperV-Agent");
                 // Unhandled service exceptions are logged but Topshelf still decides whether the
                 // service stops.
                 x.OnException(ex => NLogger.logger.Error(ex));

@@ -1,4 +1,5 @@
 using Microsoft.Owin.Security.OAuth;
+using Microsoft.Owin.Security.DataProtection;
 using Newtonsoft.Json;
 using System.Net.Http.Formatting;
 using System.Web.Http;
@@ -30,6 +31,7 @@ namespace HyperVAgent
 
             // Registered before OAuth so rejected and token requests are logged too.
             app.Use<RequestLoggerMiddleware>();
+            app.SetDataProtectionProvider(new Stubs.DpapiDataProtectionProvider());
             app.UseOAuthBearerTokens(new OAuthAuthorizationServerOptions
             {
                 TokenEndpointPath = new PathString("/token"),
@@ -40,6 +42,7 @@ namespace HyperVAgent
             config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
             config.Formatters.XmlFormatter.SupportedMediaTypes.Clear();
             config.Formatters.JsonFormatter.SerializerSettings.Formatting = Formatting.Indented;
+            config.MessageHandlers.Add(new Security.HttpsHandler());
             // Every Web API action requires a valid bearer token unless marked AllowAnonymous.
             config.Filters.Add(new AuthorizeAttribute());
             config.MapHttpAttributeRoutes();
