@@ -1,5 +1,6 @@
 // Stand-in for Swashbuckle.Core's configuration API (the package is not served here): the members
-// that SwaggerConfig calls, kept for the handlers that serve the document and the UI page.
+// that SwaggerConfig calls. EnableSwagger and EnableSwaggerUi register the routes of the handlers
+// that serve the document and the UI page.
 using System;
 using System.Collections.Generic;
 using System.Web.Http;
@@ -13,6 +14,8 @@ namespace Swashbuckle.Application
         {
             var docsConfig = new SwaggerDocsConfig();
             configure(docsConfig);
+            httpConfig.Routes.MapHttpRoute("swagger_docs", "swagger/docs/{apiVersion}", null, null,
+                new SwaggerDocsHandler(docsConfig));
             return new SwaggerEnabledConfiguration(httpConfig, docsConfig);
         }
     }
@@ -32,6 +35,8 @@ namespace Swashbuckle.Application
         {
             var uiConfig = new SwaggerUiConfig();
             configure(uiConfig);
+            _httpConfig.Routes.MapHttpRoute("swagger_ui", "swagger/ui/index", null, null,
+                new SwaggerUiHandler("../docs/" + _docsConfig.Version, uiConfig));
         }
     }
 
