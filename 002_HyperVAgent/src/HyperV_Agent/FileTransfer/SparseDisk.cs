@@ -79,6 +79,11 @@ namespace HyperV_Agent.FileTransfer
             int length;
             while ((length = await inStream.ReadAsync(inBuffer, 0, inBuffer.Length)) > 0)
             {
+                // A stream may return fewer bytes than asked; the buffer is filled so that its
+                // chunks stay aligned with the disk's 512-byte sectors.
+                int read;
+                while (length < inBuffer.Length && (read = await inStream.ReadAsync(inBuffer, length, inBuffer.Length - length)) > 0)
+                    length += read;
                 await CopyToAsync(inBuffer, length, outputStream);
             }
         }
