@@ -2,8 +2,9 @@ namespace DDBoost.Enums;
 
 /// <summary>
 /// Enumeration of possible error numbers.
-/// Values must match the native library's codes exactly, since results cross the interop boundary
-/// as plain ints. Codes are not contiguous after 5014 and are listed out of numeric order, so never
+/// Native codes (0, and 5000 and above) must match the native library's exactly, since results cross
+/// the interop boundary as plain ints; the members with no native code come first and take 1 to 19.
+/// Codes are not contiguous after 5014 and are listed out of numeric order, so never
 /// renumber, sort by insertion, or assume a range; a code missing here still casts to ErrorNo but
 /// has no named member.
 /// </summary>
@@ -11,7 +12,7 @@ public enum ErrorNo : int
 {
     /// <summary>
     /// The operation succeeded.
-    /// Zero is the only success value; every failure code is 5000 or above.
+    /// Zero is the only success value; every native failure code is 5000 or above.
     /// </summary>
     DD_ERR_NONE                 = 0,
 
