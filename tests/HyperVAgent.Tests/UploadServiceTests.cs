@@ -42,9 +42,9 @@ namespace HyperVAgent.Tests
             return image;
         }
 
-        private string CreateDisk(bool dynamic)
+        private string CreateDisk(bool dynamic, string name = null)
         {
-            var path = Path.Combine(_dir, dynamic ? "dynamic.vhd" : "fixed.vhd");
+            var path = Path.Combine(_dir, name ?? (dynamic ? "dynamic.vhd" : "fixed.vhd"));
             using (var stream = File.Create(path))
             using (dynamic ? DiscUtils.Vhd.Disk.InitializeDynamic(stream, Ownership.None, Capacity)
                    : DiscUtils.Vhd.Disk.InitializeFixed(stream, Ownership.None, Capacity))
@@ -90,6 +90,21 @@ namespace HyperVAgent.Tests
             var fixedPath = CreateDisk(dynamic: false);
             await UploadService.UploadFull(fixedPath, Compressed(image));
             Assert.Equal(image, ReadDisk(fixedPath));
+        }
+
+        [Fact]
+        public async Task UploadFull_KeepsTwoSparseUploadsAtTheirOwnPositions()
+        {
+            var first = Image();
+            var second = Enumerable.Reverse(Image()).ToArray();
+            var firstPath = CreateDisk(dynamic: true);
+            var secondPath = CreateDisk(dynamic: true, "second.vhd");
+
+            await Task.WhenAll(Task.Run(() => UploadService.UploadFull(firstPath, Compressed(first))),
+                Task.Run(() => UploadService.UploadFull(secondPath, Compressed(second))));
+
+            Assert.Equal(first, ReadDisk(firstPath));
+            Assert.Equal(second, ReadDisk(secondPath));
         }
 
         [Fact]

@@ -7,8 +7,8 @@ namespace HyperV_Agent.FileTransfer
 {
     /// <summary>
     /// Writes a buffer while leaving all-zero 512-byte chunks unwritten, so sparse disk layers do
-    /// not allocate them. The output position is tracked in a static field, so only one copy can
-    /// run at a time.
+    /// not allocate them. Each instance tracks its own output position, so copies on separate
+    /// instances can run at the same time.
     /// </summary>
     public class SparseDisk
     {
@@ -17,9 +17,9 @@ namespace HyperV_Agent.FileTransfer
         // Size of the sparse-area chunks to test.
         private const int SparseChunkSize = 512;
         // Extent OFFSET in the file.
-        private static long _extentOffset;
+        private long _extentOffset;
 
-        public static void ResetExtentOffset()
+        public void ResetExtentOffset()
         {
             _extentOffset = 0;
         }
@@ -33,7 +33,7 @@ namespace HyperV_Agent.FileTransfer
             return true;
         }
 
-        public static async Task CopyToAsync(byte[] inBuffer, int length, Stream outputStream)
+        public async Task CopyToAsync(byte[] inBuffer, int length, Stream outputStream)
         {
             var copyBufferOffset = 0;
 
@@ -70,7 +70,7 @@ namespace HyperV_Agent.FileTransfer
             _extentOffset += length;
         }
 
-        public static async Task CopyToAsync(Stream inStream, Stream outputStream)
+        public async Task CopyToAsync(Stream inStream, Stream outputStream)
         {
             var inBuffer = new byte[BufferSize];
 

@@ -37,7 +37,7 @@ namespace HyperV_Agent.FileTransfer
                 // Otherwise a plain full copy is made.
                 if (canBeSparse && fileLength < virtualDisk.Capacity) // original Capacity is bigger then File
                 {  
-                    await SparseDisk.CopyToAsync(bufferedDecompressionStream, virtualDisk.Content);
+                    await new SparseDisk().CopyToAsync(bufferedDecompressionStream, virtualDisk.Content);
                 }
                 else
                 {

@@ -4,7 +4,7 @@ using System.Linq;
 namespace HyperV_Agent.FileTransfer
 {
     /// <summary>
-    /// Picks sparse or plain writes once, when it is built. It also resets the shared SparseDisk
+    /// Picks sparse or plain writes once, when it is built. It also resets its SparseDisk's
     /// position, so writes must follow one another from disk offset 0.
     /// </summary>
     public class VirtualDiskWriter
@@ -20,7 +20,7 @@ namespace HyperV_Agent.FileTransfer
 
             _canBeSparse = virtualDisk.Layers.All(layer => layer?.IsSparse ?? false) && virtualDisk.Layers.Any();
 
-            SparseDisk.ResetExtentOffset();
+            _sparseDisk.ResetExtentOffset();
         }
 
         public void Write(byte[] buffer, int offset, int count)
@@ -28,7 +28,7 @@ namespace HyperV_Agent.FileTransfer
             if (_canBeSparse)
             {
                 // The sparse path ignores offset and always reads from the start of the buffer.
-                SparseDisk.CopyToAsync(buffer, count, _virtualDisk.Content).Wait();
+                _sparseDisk.CopyToAsync(buffer, count, _virtualDisk.Content).Wait();
             }
             else
             {
