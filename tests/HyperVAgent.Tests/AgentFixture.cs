@@ -19,6 +19,7 @@ namespace HyperVAgent.Tests
     public class AgentFixture : IDisposable
     {
         public const string Password = "agent-test-password";
+        public const string SmbPass = "c2VjcmV0IQ==";
         public const string HttpsUrl = "https://127.0.0.1:50882";
         public const string HttpUrl = "http://127.0.0.1:50881";
 
@@ -32,7 +33,7 @@ namespace HyperVAgent.Tests
         public AgentFixture()
         {
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "hypervagent.properties"),
-                "TransportMethod=BOTH\r\nPassword=" + Hashing.HashPassword(Password) + "\r\n");
+                "TransportMethod=BOTH\r\nPassword=" + Hashing.HashPassword(Password) + "\r\nsmb_pass=" + SmbPass + "\r\n");
             _service.Start();
         }
 

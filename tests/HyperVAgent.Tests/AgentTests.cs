@@ -36,6 +36,13 @@ namespace HyperVAgent.Tests
         }
 
         [Fact]
+        public void Properties_KeepAValueWithEqualsSigns()
+        {
+            var get = typeof(OwinService).Assembly.GetType("HyperV_Agent.AppProperties").GetMethod("Get");
+            Assert.Equal(AgentFixture.SmbPass, get.Invoke(null, new object[] { "smb_pass" }));
+        }
+
+        [Fact]
         public async Task PlainHttp_IsRefusedByHttpsHandler()
         {
             var response = await _agent.Client.GetAsync(AgentFixture.HttpUrl + "/test/app-error");

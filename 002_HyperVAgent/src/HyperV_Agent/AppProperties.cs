@@ -19,9 +19,9 @@ namespace HyperV_Agent
                 var line = sr.ReadLine();
                 while(line!=null)
                 {
-                    // Only the first '=' splits; anything after a second '=' is dropped, and a
-                    // repeated key throws in Add.
-                    var arr = line.Split('=');
+                    // Only the first '=' splits, so a value may hold '='; a repeated key throws
+                    // in Add.
+                    var arr = line.Split(new[] { '=' }, 2);
                     if(arr.Length > 1)
                     {
                         Properties.Add(arr[0],arr[1]);
