@@ -12,7 +12,7 @@ namespace HyperV_Agent.FileTransfer
     public class DdBoostFileService
     {
         /// <summary>
-        /// Default chunk size of 512 KiB; it sets both the buffer size and the offset step.
+        /// Default chunk size of 512 KiB; it sets the buffer size.
         /// </summary>
         private readonly long _bufferSize = 512 * 1024;
 
@@ -37,25 +37,29 @@ namespace HyperV_Agent.FileTransfer
 
             byte[] buffer = new byte[_bufferSize];
             int fd = ddBoostConnector.OpenFile(srcFileName, FileFlags.None);
-            int iterationCount = 0;
-            using (BinaryWriter bw =
-                new BinaryWriter(File.Open(dstFileName, overwrite ? FileMode.Create : FileMode.CreateNew)))
+            long offset = 0;
+            try
             {
-                long readData;
-                // The offset is the chunk index times the buffer size, so the loop relies on each
-                // read returning a full buffer until the final one.
-                while ((readData = ddBoostConnector.ReadFile(fd, buffer, buffer.Length, iterationCount * _bufferSize)) >
-                       0)
+                using (BinaryWriter bw =
+                    new BinaryWriter(File.Open(dstFileName, overwrite ? FileMode.Create : FileMode.CreateNew)))
                 {
-                    bw.Write(buffer, 0, (int)readData);
-                    iterationCount++;
+                    long readData;
+                    // The offset is the count of bytes read so far, so a short read moves it by
+                    // what it read.
+                    while ((readData = ddBoostConnector.ReadFile(fd, buffer, buffer.Length, offset)) >
+                           0)
+                    {
+                        bw.Write(buffer, 0, (int)readData);
+                        offset += readData;
+                    }
+
+                    bw.Flush();
                 }
-
-                bw.Flush();
             }
-
-            // Not reached if a read or write throws, so the descriptor stays open in that case.
-            ddBoostConnector.CloseFile(fd);
+            finally
+            {
+                ddBoostConnector.CloseFile(fd);
+            }
         }
 
         /// <summary>
@@ -85,8 +89,7 @@ namespace HyperV_Agent.FileTransfer
             int fd = ddBoostConnector.CreateFile(fileName, 6 * 8 * 8 + 4 * 8 + 4);
             try
             {
-                // ASCII encoding turns every non-ASCII character into '?'.
-                byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
+                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(data);
                 ddBoostConnector.WriteToFile(fd, buffer, buffer.Length, 0);
             }
             catch (Exception e)
@@ -118,17 +121,16 @@ namespace HyperV_Agent.FileTransfer
             try
             {
                 byte[] buffer = new byte[_bufferSize];
-                int iterationCount = 0;
+                long offset = 0;
                 using (FileStream fileStream = new FileStream(srcFileName, FileMode.Open, FileAccess.Read))
                 using (BinaryReader bw = new BinaryReader(fileStream))
                 {
                     int readData;
-                    // The write offset assumes that every read before the last fills the whole
-                    // buffer.
+                    // The write offset is the count of bytes read so far.
                     while ((readData = bw.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        ddBoostConnector.WriteToFile(fd, buffer, readData, iterationCount * _bufferSize);
-                        iterationCount++;
+                        ddBoostConnector.WriteToFile(fd, buffer, readData, offset);
+                        offset += readData;
                     }
                 }
             }
@@ -155,7 +157,9 @@ namespace HyperV_Agent.FileTransfer
             string preparedPath =
                 splittableString.StartsWith(DdPath.DirSeparator) ? DdPath.DirSeparator : string.Empty;
 
-            foreach (string pathPart in splittableString.Split(new[] { DdPath.DirSeparator },
+            // The last part is the file name, so only the folders before it are created.
+            string folderPath = splittableString.Substring(0, splittableString.LastIndexOf(DdPath.DirSeparator, StringComparison.Ordinal) + 1);
+            foreach (string pathPart in folderPath.Split(new[] { DdPath.DirSeparator },
                 StringSplitOptions.RemoveEmptyEntries))
             {
                 preparedPath += pathPart + DdPath.DirSeparator;

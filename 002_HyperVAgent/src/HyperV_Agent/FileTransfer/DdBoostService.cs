@@ -62,8 +62,11 @@ namespace HyperV_Agent.FileTransfer
         /// </summary>
         public static void RegisterFileTransfer(string diskId, string taskId)
         {
-            RemoveFileTransfer(diskId, taskId);
-            FileTransferStatusList.Add(new FileTransferStatus(diskId, taskId));
+            lock (FileTransferStatusList)
+            {
+                RemoveFileTransfer(diskId, taskId);
+                FileTransferStatusList.Add(new FileTransferStatus(diskId, taskId));
+            }
         }
 
         /// <summary>
@@ -74,8 +77,8 @@ namespace HyperV_Agent.FileTransfer
         {
             var disk = CimObjectsConverter.convertToDisk(_wmiFacade.getDisk(diskId));
 
-            // The chunk size must match the 524288 multiplier used for the offset. For example,
-            // chunk 3 is written at byte 1572864.
+            // Each chunk is written at the count of bytes read before it, so a short read does not
+            // shift the chunks after it.
             var buffer = new byte[524288];
             var backupPath = DdPath.GetUnixPath(backupFileName);
             // The directory may already exist, so a failure here is only logged and the upload
@@ -95,7 +98,7 @@ namespace HyperV_Agent.FileTransfer
 
             var shouldDeleteDdBoostFile = false;
 
-            int offset = 0;
+            long offset = 0;
             try
             {
                 using (var virtualDisk = VirtualDisk.OpenDisk(disk.path, FileAccess.Read))
@@ -103,12 +106,14 @@ namespace HyperV_Agent.FileTransfer
                     int bytesRead;
                     while ((bytesRead = virtualDisk.Content.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        TryWriteToDdBoost(handle, buffer, bytesRead, offset * 524288L);
-                        offset++;
+                        TryWriteToDdBoost(handle, buffer, bytesRead, offset);
+                        offset += bytesRead;
 
                         // The status is looked up again after every chunk. A null result means
                         // CancelFileTransfer removed the entry.
-                        var fileTransfer = FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId);
+                        FileTransferStatus fileTransfer;
+                        lock (FileTransferStatusList)
+                            fileTransfer = FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId);
                         if (fileTransfer == null)
                         {
                             shouldDeleteDdBoostFile = true;
@@ -149,7 +154,7 @@ namespace HyperV_Agent.FileTransfer
 
             var handle = _ddBoostConnector.OpenFile(backupFileName, FileFlags.Open_Read_Only);
 
-            int offset = 0;
+            long offset = 0;
             var downloadCanceled = false;
             try
             {
@@ -160,12 +165,14 @@ namespace HyperV_Agent.FileTransfer
                     int bytesRead;
                     // Reading stops at the first read that returns zero bytes, which is taken as
                     // end of file.
-                    while ((bytesRead = TryReadFromDdBoost(handle, buffer, buffer.Length, offset * 524288L)) > 0)
+                    while ((bytesRead = TryReadFromDdBoost(handle, buffer, buffer.Length, offset)) > 0)
                     {
                         virtualDiskWriter.Write(buffer, 0, bytesRead);
-                        offset++;
+                        offset += bytesRead;
 
-                        var fileTransfer = FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId);
+                        FileTransferStatus fileTransfer;
+                        lock (FileTransferStatusList)
+                            fileTransfer = FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId);
                         if (fileTransfer == null)
                         {
                             downloadCanceled = true;
@@ -190,13 +197,13 @@ namespace HyperV_Agent.FileTransfer
 
             if (downloadCanceled)
             {
-                DdBoostFileService.TryDeleteFile(diskPath, _ddBoostConnector);
+                FileUtils.TryDeleteFile(diskPath);
             }
         }
 
         /// <summary>
-        /// Keeps the current connection while it still answers with a DDOS version. Otherwise, or
-        /// when no connection exists, it opens a new one without disposing the old one.
+        /// Keeps the current connection while it still answers with a DDOS version. Otherwise it
+        /// disposes the old one, if any, and opens a new one.
         /// </summary>
         public void SetBackupDestination(DdBoostBackupDestination backupDestination)
         {
@@ -218,6 +225,7 @@ namespace HyperV_Agent.FileTransfer
                 NLogger.logger.Warn("DDBoost Api is not connected. Try to connect.");
             }
 
+            _ddBoostConnector?.Dispose();
             _ddBoostConnector = new DdBoostConnector(backupDestination);
         }
 
@@ -313,8 +321,9 @@ namespace HyperV_Agent.FileTransfer
         /// </summary>
         public static FileTransferStatus GetFileTransferStatus(string diskId, string taskId)
         {
-            return FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId) ??
-                    FileTransferStatus.GetFinishedStatus();
+            lock (FileTransferStatusList)
+                return FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId) ??
+                        FileTransferStatus.GetFinishedStatus();
         }
 
         /// <summary>
@@ -323,7 +332,8 @@ namespace HyperV_Agent.FileTransfer
         /// </summary>
         public static void CancelFileTransfer(string diskId, string taskId)
         {
-            FileTransferStatusList.RemoveAll(f => f.FileId == diskId && f.TaskId == taskId);
+            lock (FileTransferStatusList)
+                FileTransferStatusList.RemoveAll(f => f.FileId == diskId && f.TaskId == taskId);
         }
 
         public void DownloadConfiguration(string exportConfigurationPath, string backupFileName)
@@ -397,7 +407,8 @@ namespace HyperV_Agent.FileTransfer
 
         private static void RemoveFileTransfer(string diskId, string taskId)
         {
-            FileTransferStatusList.RemoveAll(f => f.FileId == diskId && f.TaskId == taskId);
+            lock (FileTransferStatusList)
+                FileTransferStatusList.RemoveAll(f => f.FileId == diskId && f.TaskId == taskId);
         }
 
         /// <summary>
@@ -463,15 +474,17 @@ namespace HyperV_Agent.FileTransfer
                     foreach (var entry in changedSectors)
                     {
                         // A new buffer sized to each range is allocated. A range larger than
-                        // int.MaxValue bytes would overflow the int cast used on the read.
+                        // int.MaxValue bytes does not fit in one buffer.
                         var buffer = new byte[entry.byteLength];
                         NLogger.logger.Debug("[O]:" + entry.byteOffset + "\t-\t[L]:" + entry.byteLength);
 
                         virtualDisk.Content.Seek((long)entry.byteOffset, SeekOrigin.Begin);
-                        // A single ReadAsync call is made, and its byte count is not checked
-                        // against byteLength.
-                        await virtualDisk.Content.ReadAsync(buffer, 0, (int)entry.byteLength);
-                        DdBoostFileService.WriteBufferToDdBoost(buffer, entry.byteLength, entry.byteOffset, fileHandle, _ddBoostConnector);
+                        // ReadAsync may return fewer bytes than asked, so it is called until the range
+                        // is read, and only the bytes read are written.
+                        int read = 0, bytesRead;
+                        while (read < buffer.Length && (bytesRead = await virtualDisk.Content.ReadAsync(buffer, read, buffer.Length - read)) > 0)
+                            read += bytesRead;
+                        DdBoostFileService.WriteBufferToDdBoost(buffer, (ulong)read, entry.byteOffset, fileHandle, _ddBoostConnector);
                     }
                 }
             }
