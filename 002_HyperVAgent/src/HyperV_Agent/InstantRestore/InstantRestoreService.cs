@@ -24,6 +24,8 @@ namespace HyperV_Agent.InstantRestore
         /// </summary>
         public static string MountSmbDriveIfNeeded(InstRestMountDto mountParams)
         {
+            // The locally configured path is the one that gets mounted, so it is looked up too.
+            UpdateSmbCredentialsToLocallyDefined(mountParams);
             // Trims one trailing backslash from RemotePath so that it matches entries in the share
             // list.
             CheckParams(mountParams);
@@ -36,8 +38,7 @@ namespace HyperV_Agent.InstantRestore
 
         private static string MountSmbShare(InstRestMountDto mountParams)
         {
-            // Locally configured values override the caller's credentials and path; they are
-            // applied only when a new mount is made.
+            // Locally configured values override the caller's credentials and path.
             UpdateSmbCredentialsToLocallyDefined(mountParams);
             return SystemFacade.MountSambaShare(mountParams.RemotePath, mountParams.UserName, mountParams.Password);
         }

@@ -192,13 +192,14 @@ namespace HyperV_Agent.PowerShell.HyperV
         }
 
         /// <summary>
-        /// snapshotId is ignored: every snapshot collection on the host is destroyed.
+        /// Destroys only the snapshot collections whose id is snapshotId, or that hold a snapshot of
+        /// the machine whose id is passed instead.
         /// </summary>
         internal static string RemoveGroupSnapshots(string snapshotId)
         {
             var sb = new StringBuilder();
             sb.AppendLine("$collSnapSvc = Get-WmiObject -Namespace Root\\Virtualization\\v2 Msvm_CollectionSnapshotService");
-            sb.AppendLine("$VmColl = Get-WmiObject -Namespace Root\\Virtualization\\v2 Msvm_SnapshotCollection");
+            sb.AppendLine($"$VmColl = Get-WmiObject -Namespace Root\\Virtualization\\v2 Msvm_SnapshotCollection|Where-Object {{$_.CollectionID -eq '{Escape(snapshotId)}' -or ($_.GetRelated('Msvm_VirtualSystemSettingData')|Where-Object VirtualSystemIdentifier -eq '{Escape(snapshotId)}')}}");
             sb.AppendLine("$VmColl|ForEach-Object {$collSnapSvc.DestroySnapshot($_)}");
             return sb.ToString();
         }

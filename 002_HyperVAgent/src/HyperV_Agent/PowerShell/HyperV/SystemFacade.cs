@@ -96,7 +96,7 @@ namespace HyperV_Agent.PowerShell.HyperV
             if (remoteSplitPath.Length == 0) return string.Empty;
             var serverPath = BackSlash + remoteSplitPath[0];
             var netSplitPath = strPath.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-            return netSplitPath.Length == 3 && netSplitPath[2].Contains(BackSlash) && RemoveDoubledSlashes(netSplitPath[2]).StartsWith(serverPath, StringComparison.InvariantCultureIgnoreCase) && Regex.IsMatch(netSplitPath[1], "^[A-Za-z][:]$") ? netSplitPath[1] : string.Empty;
+            return netSplitPath.Length == 3 && netSplitPath[2].Contains(BackSlash) && RemoveDoubledSlashes(netSplitPath[2]).StartsWith(serverPath + BackSlash, StringComparison.InvariantCultureIgnoreCase) && Regex.IsMatch(netSplitPath[1], "^[A-Za-z][:]$") ? netSplitPath[1] : string.Empty;
         }
 
         private static string ExtractDriveLetterFromNetUseResult(string netUseResult)

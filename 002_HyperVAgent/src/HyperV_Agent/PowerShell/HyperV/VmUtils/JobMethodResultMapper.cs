@@ -19,7 +19,7 @@ namespace HyperV_Agent.PowerShell.HyperV.VmUtils
             JobMethodResult returnResult;
             try
             {
-                value = result?.Properties["Job"].Value.ToString();
+                value = result?.Properties["Job"]?.Value?.ToString() ?? "";
                 returnResult = new JobMethodResult
                 {
                     returnValue = uint.Parse(result?.Properties["ReturnValue"]?.Value?.ToString() ?? string.Empty),
