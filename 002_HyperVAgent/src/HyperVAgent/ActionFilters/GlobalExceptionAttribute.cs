@@ -37,7 +37,8 @@ namespace HyperVAgent.ActionFilters
                 return;
             context.Response = new HttpResponseMessage(HttpStatusCode.InternalServerError)
             {
-                ReasonPhrase = "Internal Server Error. " + exception.Message,
+                // A reason phrase may not hold a line break.
+                ReasonPhrase = "Internal Server Error. " + exception.Message.Replace('\r', ' ').Replace('\n', ' '),
             };
         }
     }

@@ -210,14 +210,14 @@ namespace HyperVAgent.App_Start
                 name = "ByteOffset",
                 @in = "header",
                 required = true,
-                type = "ulong"
+                type = "integer"
             });
             operation.parameters.Add(new Parameter()
             {
                 name = "ByteLength",
                 @in = "header",
                 required = true,
-                type = "ulong"
+                type = "integer"
             });
             operation.parameters.Add(new Parameter()
             {
@@ -245,7 +245,7 @@ namespace HyperVAgent.App_Start
                 name = "diskSize",
                 @in = "header",
                 required = true,
-                type = "ulong"
+                type = "integer"
             });
             operation.parameters.Add(new Parameter()
             {
