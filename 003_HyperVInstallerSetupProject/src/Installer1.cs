@@ -52,7 +52,6 @@ namespace HyperV_Installer_Setup_Project
                 X509Certificate2 certificate = new X509Certificate2(certNameInInstallationDirectory, "<PFX_PASSWORD>");
 
                 AddCertificateToStore(certificate, StoreName.My);
-                AddCertificateToStore(certificate, StoreName.Root);
 
                 cmd.StandardInput.WriteLine($"netsh advfirewall firewall add rule name=\"{HttpsFirewallRuleName}\" protocol=TCP dir=in localport={HttpsPort} action=allow");
                 cmd.StandardInput.WriteLine($"netsh http add sslcert ipport=0.0.0.0:{HttpsPort} certhash={CertThumprint} appid={{e5c30b3b-17b4-4349-99b6-80339fe1398b}}");
@@ -61,16 +60,16 @@ namespace HyperV_Installer_Setup_Project
             {
                 cmd.StandardInput.WriteLine($"netsh advfirewall firewall add rule name=\"{HttpFirewallRuleName}\" protocol=TCP dir=in localport={HttpPort} action=allow");
             }
-            cmd.StandardInput.WriteLine("HyperV-Agent.exe install");
-            cmd.StandardInput.WriteLine("HyperV-Agent.exe start");
-            cmd.StandardInput.WriteLine("exit");
-
             using (StringWriter stringWriter = new StringWriter())
             {
                 stringWriter.WriteLine("TransportMethod=" + transportCliValue.ToUpper());
                 stringWriter.WriteLine("Password=" + Hashing.HashPassword(passwordCliValue));
                 File.WriteAllText(GetInstallationPath + "\\hypervagent.properties", stringWriter.ToString());
             }
+
+            cmd.StandardInput.WriteLine("HyperV-Agent.exe install");
+            cmd.StandardInput.WriteLine("HyperV-Agent.exe start");
+            cmd.StandardInput.WriteLine("exit");
 
             using (StreamWriter writer = new StreamWriter("C:\\install.txt"))
             {
@@ -89,6 +88,8 @@ namespace HyperV_Installer_Setup_Project
 
                 writer.WriteLine(cmd.StandardOutput.ReadToEnd());
             }
+            cmd.WaitForExit();
+            cmd.Dispose();
             base.OnAfterInstall(savedState);
         }
 
@@ -111,6 +112,8 @@ namespace HyperV_Installer_Setup_Project
             {
                 writer.WriteLine(cmd.StandardOutput.ReadToEnd());
             }
+            cmd.WaitForExit();
+            cmd.Dispose();
 
             base.OnBeforeUninstall(savedState);
         }
@@ -125,6 +128,9 @@ namespace HyperV_Installer_Setup_Project
             cmd.StandardInput.WriteLine("HyperV-Agent.exe stop");
             cmd.StandardInput.WriteLine("HyperV-Agent.exe uninstall");
             cmd.StandardInput.WriteLine("exit");
+            cmd.StandardOutput.ReadToEnd();
+            cmd.WaitForExit();
+            cmd.Dispose();
 
             base.OnBeforeRollback(savedState);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using HyperV_Installer_Setup_Project;
 using Xunit;
 
@@ -26,11 +27,17 @@ namespace HyperVAgent.Tests
 
         public void Dispose() => Directory.Delete(_work, true);
 
-        private int RunHost(string arguments)
+        private static string Repository()
         {
             var stubs = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(stubs, "stubs", "cmd.exe")))
                 stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
+            return stubs;
+        }
+
+        private int RunHost(string arguments)
+        {
+            var stubs = Repository();
             var startInfo = new ProcessStartInfo("mono",
                 $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Stubs.exe")}\" agent/HyperVInstallerSetupProject.dll {arguments}")
             {
@@ -65,6 +72,32 @@ namespace HyperVAgent.Tests
             var uninstall = File.ReadAllText(Path.Combine(_work, "C:", "uninstall.txt"));
             Assert.Contains("netsh http delete sslcert ipport = 0.0.0.0:50882", uninstall);
             Assert.Contains("HyperV-Agent.exe stop\nHyperV-Agent.exe uninstall\nexit", uninstall);
+        }
+
+        private static X509Certificate2Collection RemoveFromStore(X509Certificate2 certificate, StoreName storeName)
+        {
+            var store = new X509Store(storeName, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite);
+            var found = store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false);
+            store.RemoveRange(found);
+            store.Close();
+            return found;
+        }
+
+        [Fact]
+        public void HttpsInstall_AddsTheCertificateToTheMyStoreOnly()
+        {
+            // HyperVAgent.pfx comes from stubs/make-cert.sh, which the test command runs first.
+            var pfx = Path.Combine(Repository(), "002_HyperVAgent", "src", "bin", "Debug", "net48", "HyperVAgent.pfx");
+            File.Copy(pfx, Path.Combine(_installDir, "HyperVAgent.pfx"));
+            var certificate = new X509Certificate2(pfx, "<PFX_PASSWORD>");
+            RemoveFromStore(certificate, StoreName.Root);
+
+            Assert.Equal(0, RunHost("/TRANSPORT=https /PASS=Install-Pass1"));
+
+            Assert.Single(RemoveFromStore(certificate, StoreName.My));
+            Assert.Empty(RemoveFromStore(certificate, StoreName.Root));
+            Assert.Contains("netsh http add sslcert ipport=0.0.0.0:50882", File.ReadAllText(Path.Combine(_work, "C:", "install.txt")));
         }
 
         [Fact]
