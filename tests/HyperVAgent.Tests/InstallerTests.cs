@@ -29,22 +29,22 @@ namespace HyperVAgent.Tests
 
         private static string Repository()
         {
-            var stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(stubs, "stubs", "cmd.exe")))
-                stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
-            return stubs;
+            var repository = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(repository, "stubs", "cmd.exe")))
+                repository = Path.GetDirectoryName(repository.TrimEnd('/'));
+            return repository;
         }
 
         private int RunHost(string arguments)
         {
-            var stubs = Repository();
+            var repository = Repository();
             var startInfo = new ProcessStartInfo("mono",
                 $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Stubs.exe")}\" agent/HyperVInstallerSetupProject.dll {arguments}")
             {
                 WorkingDirectory = _work,
                 UseShellExecute = false
             };
-            startInfo.EnvironmentVariables["PATH"] = Path.Combine(stubs, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
+            startInfo.EnvironmentVariables["PATH"] = Path.Combine(repository, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH");
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var process = Process.Start(startInfo))
             {

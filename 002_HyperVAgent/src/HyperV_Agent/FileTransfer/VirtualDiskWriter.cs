@@ -4,8 +4,8 @@ using System.Linq;
 namespace HyperV_Agent.FileTransfer
 {
     /// <summary>
-    /// Picks sparse or plain writes once, when it is built. It also resets its SparseDisk's
-    /// position, so writes must follow one another from disk offset 0.
+    /// Picks sparse or plain writes once, when it is built. Its own SparseDisk starts at position
+    /// 0, so writes must follow one another from disk offset 0.
     /// </summary>
     public class VirtualDiskWriter
     {
@@ -19,8 +19,6 @@ namespace HyperV_Agent.FileTransfer
             _virtualDisk = virtualDisk;
 
             _canBeSparse = virtualDisk.Layers.All(layer => layer?.IsSparse ?? false) && virtualDisk.Layers.Any();
-
-            _sparseDisk.ResetExtentOffset();
         }
 
         public void Write(byte[] buffer, int offset, int count)
