@@ -38,15 +38,15 @@ namespace HyperV_Agent.FileBrowse
         {
             // The root arrives Base64-encoded. A root that is not valid Base64 throws
             // FormatException.
-            var encodedDirName = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(root));
-            if (!Directory.Exists(encodedDirName))
+            var dirName = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(root));
+            if (!Directory.Exists(dirName))
             {
                 return new DirTreeNodeDTO(TreeNodeType.Root);
             }
 
-            var currentDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
-            var rootType = DriveInfo.GetDrives().Any(d => d.Name.Equals(encodedDirName, StringComparison.InvariantCultureIgnoreCase)) ? TreeNodeType.Disk : TreeNodeType.Dir;
-            var nodeTree = new DirTreeNodeDTO(rootType, encodedDirName);
+            var windowsDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            var rootType = DriveInfo.GetDrives().Any(d => d.Name.Equals(dirName, StringComparison.InvariantCultureIgnoreCase)) ? TreeNodeType.Disk : TreeNodeType.Dir;
+            var nodeTree = new DirTreeNodeDTO(rootType, dirName);
             // This is an iterative depth-first walk, so deep trees cannot overflow the call stack.
             // Capacity is only an initial size.
             var stack = new Stack<DirTreeNodeDTO>(Capacity);
@@ -56,17 +56,17 @@ namespace HyperV_Agent.FileBrowse
                 var node = stack.Pop();
                 // The Windows folder is not expanded unless it is the requested root. An empty
                 // stack at that point means the node is the root.
-                if (node.IsDeeperThen(maxDepth) || (stack.Count > 0 && node.GetEncodedFullName().Equals(currentDirectoryPath, StringComparison.InvariantCultureIgnoreCase)))
+                if (node.IsDeeperThan(maxDepth) || (stack.Count > 0 && node.GetDecodedFullName().Equals(windowsDirectoryPath, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     continue;
                 }
                 try
                 {
-                    foreach (var subDir in DirectoryList.Get(node.GetEncodedFullName()))
+                    foreach (var subDir in DirectoryList.Get(node.GetDecodedFullName()))
                     {
-                        var nd = new DirTreeNodeDTO(TreeNodeType.Dir, subDir);
-                        node.Add(nd);
-                        stack.Push(nd);
+                        var subDirNode = new DirTreeNodeDTO(TreeNodeType.Dir, subDir);
+                        node.Add(subDirNode);
+                        stack.Push(subDirNode);
                     }
                 }
                 catch (Exception ex)
@@ -128,22 +128,22 @@ namespace HyperV_Agent.FileBrowse
             Elements = dirs ?? new List<DirTreeNodeDTO>();
         }
 
-        internal void Add(DirTreeNodeDTO nod)
+        internal void Add(DirTreeNodeDTO node)
         {
-            nod.currentDepth = this.currentDepth + 1;
-            Elements.Add(nod);
+            node.currentDepth = this.currentDepth + 1;
+            Elements.Add(node);
         }
 
         /// <summary>
         /// True once the depth reaches the limit. With maxDepth 1, only the root's direct children
         /// are listed.
         /// </summary>
-        internal bool IsDeeperThen(int depth)
+        internal bool IsDeeperThan(int depth)
         {
             return currentDepth > depth - 1;
         }
 
-        internal string GetEncodedFullName()
+        internal string GetDecodedFullName()
         {
             return System.Text.UTF8Encoding.UTF8.GetString(Convert.FromBase64String(FullName));
         }
