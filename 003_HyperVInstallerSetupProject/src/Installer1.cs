@@ -20,7 +20,7 @@ namespace HyperV_Installer_Setup_Project
         private const int HttpPort = 50881;
         private const string HttpsFirewallRuleName = "Hyper-V Agent https";
         private const string HttpFirewallRuleName = "Hyper-V Agent http";
-        private const string CertThumprint = "ff5a3a4af469f0b8f96cc0a9f321cb260d83d5bb";
+        private const string CertThumbprint = "ff5a3a4af469f0b8f96cc0a9f321cb260d83d5bb";
 
         // MSI name-more variables - set up with them in Visual Studio
         private const string TransportUiField = "TRANSPORTMETHOD";
@@ -54,7 +54,7 @@ namespace HyperV_Installer_Setup_Project
                 AddCertificateToStore(certificate, StoreName.My);
 
                 cmd.StandardInput.WriteLine($"netsh advfirewall firewall add rule name=\"{HttpsFirewallRuleName}\" protocol=TCP dir=in localport={HttpsPort} action=allow");
-                cmd.StandardInput.WriteLine($"netsh http add sslcert ipport=0.0.0.0:{HttpsPort} certhash={CertThumprint} appid={{e5c30b3b-17b4-4349-99b6-80339fe1398b}}");
+                cmd.StandardInput.WriteLine($"netsh http add sslcert ipport=0.0.0.0:{HttpsPort} certhash={CertThumbprint} appid={{e5c30b3b-17b4-4349-99b6-80339fe1398b}}");
             }
             if (httpNeeded)
             {
@@ -73,9 +73,9 @@ namespace HyperV_Installer_Setup_Project
 
             using (StreamWriter writer = new StreamWriter("C:\\install.txt"))
             {
-                foreach (var single in Context.Parameters)
+                foreach (var parameter in Context.Parameters)
                 {
-                    writer.WriteLine(single.ToString());
+                    writer.WriteLine(parameter.ToString());
                 }
                 foreach (var key in savedState.Keys)
                 {
@@ -164,7 +164,7 @@ namespace HyperV_Installer_Setup_Project
             store.Open(OpenFlags.ReadWrite);
 
             X509Certificate2Collection collection = store.Certificates.Find(
-            X509FindType.FindByThumbprint, CertThumprint, false);
+            X509FindType.FindByThumbprint, CertThumbprint, false);
 
             if (collection.Count > 0 && collection[0].FriendlyName.Equals(friendlyCertName))
             {
