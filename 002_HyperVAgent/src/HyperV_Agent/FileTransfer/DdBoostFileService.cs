@@ -123,11 +123,11 @@ namespace HyperV_Agent.FileTransfer
                 byte[] buffer = new byte[_bufferSize];
                 long offset = 0;
                 using (FileStream fileStream = new FileStream(srcFileName, FileMode.Open, FileAccess.Read))
-                using (BinaryReader bw = new BinaryReader(fileStream))
+                using (BinaryReader reader = new BinaryReader(fileStream))
                 {
                     int readData;
                     // The write offset is the count of bytes read so far.
-                    while ((readData = bw.Read(buffer, 0, buffer.Length)) > 0)
+                    while ((readData = reader.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         ddBoostConnector.WriteToFile(fd, buffer, readData, offset);
                         offset += readData;

@@ -38,11 +38,11 @@ namespace HyperV_Agent.PowerShell
             var currentHv = await _vmFacade.GetHyperVHostNameAsync();
             if (string.IsNullOrEmpty(currentHv))
             {
-                var currenScvmmCluster = await _scvmFacade.GetCurrentCluster();
+                var currentScvmmCluster = await _scvmFacade.GetCurrentCluster();
                 return new ClusterDto()
                 {
-                    id = currenScvmmCluster.id,
-                    name = currenScvmmCluster.computerName
+                    id = currentScvmmCluster.id,
+                    name = currentScvmmCluster.computerName
                 };
             }
 

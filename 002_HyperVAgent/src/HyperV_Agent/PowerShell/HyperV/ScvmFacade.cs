@@ -86,15 +86,12 @@ namespace HyperV_Agent.PowerShell.HyperV
             Logger.Info("GetVmScvmmList");
 
             var result = new List<HyperVAgent.model.VirtualMachineDTO>();
-            // Host id and host name are read but never used; cluster fields start null and are
-            // filled in by UpdateClusterIdAsync.
+            // Cluster fields start null and are filled in by UpdateClusterIdAsync.
             var nodes = await VmInvokeAsync(PowerShellScript.GetVmScvmmList());
             foreach (var node in nodes)
             {
                 var id = node.GetPropertyValue("ID");
                 var elementName = node.GetPropertyValue("Name");
-                var HostId = node.GetPropertyValue("HostId");
-                var HostName = node.GetPropertyValue("HostName");
 
                 // Machines without an ID or Name are dropped.
                 if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(elementName))

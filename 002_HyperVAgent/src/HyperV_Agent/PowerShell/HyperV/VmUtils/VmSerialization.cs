@@ -20,16 +20,15 @@ namespace HyperV_Agent.PowerShell.HyperV.VmUtils
         {
             // Unknown JSON members and null values are ignored, and enums are read from their
             // names.
-            var microsoftDateFormatSettings = new JsonSerializerSettings()
+            var serializerSettings = new JsonSerializerSettings()
             {
                 NullValueHandling = NullValueHandling.Ignore,
                 MissingMemberHandling = MissingMemberHandling.Ignore
             };
-            microsoftDateFormatSettings.Converters.Add(DateConverter());
-            microsoftDateFormatSettings.Converters.Add(new StringEnumConverter());
+            serializerSettings.Converters.Add(DateConverter());
+            serializerSettings.Converters.Add(new StringEnumConverter());
 
-            return (VMachine)JsonConvert.DeserializeObject(vmJsonDefinition, typeof(VMachine),
-                microsoftDateFormatSettings);
+            return JsonConvert.DeserializeObject<VMachine>(vmJsonDefinition, serializerSettings);
         }
     }
 }
