@@ -14,7 +14,7 @@ openssl req -x509 -newkey rsa:2048 -nodes -keyout "$work/key.pem" -out "$work/ce
     -subj "/CN=localhost" -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" 2>/dev/null
 openssl x509 -in "$work/cert.pem" -outform DER -out "$dir/$port.cer"
 openssl rsa -in "$work/key.pem" -outform PVK -pvk-none -out "$dir/$port.pvk" 2>/dev/null
-agent="$(cd "$(dirname "$0")/.." && pwd)/002_HyperVAgent/src/bin/Debug/net48"
+agent="$(cd "$(dirname "$0")/.." && pwd)/HyperVAgent/src/bin/Debug/net48"
 mkdir -p "$agent"
 openssl pkcs12 -export -in "$work/cert.pem" -inkey "$work/key.pem" -name "Hyper-V Agent" \
     -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 \

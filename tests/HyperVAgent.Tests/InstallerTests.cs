@@ -88,7 +88,7 @@ namespace HyperVAgent.Tests
         public void HttpsInstall_AddsTheCertificateToTheMyStoreOnly()
         {
             // HyperVAgent.pfx comes from stubs/make-cert.sh, which the test command runs first.
-            var pfx = Path.Combine(Repository(), "002_HyperVAgent", "src", "bin", "Debug", "net48", "HyperVAgent.pfx");
+            var pfx = Path.Combine(Repository(), "HyperVAgent", "src", "bin", "Debug", "net48", "HyperVAgent.pfx");
             File.Copy(pfx, Path.Combine(_installDir, "HyperVAgent.pfx"));
             var certificate = new X509Certificate2(pfx, "<PFX_PASSWORD>");
             RemoveFromStore(certificate, StoreName.Root);
