@@ -111,9 +111,7 @@ namespace HyperV_Agent.FileTransfer
 
                         // The status is looked up again after every chunk. A null result means
                         // CancelFileTransfer removed the entry.
-                        FileTransferStatus fileTransfer;
-                        lock (FileTransferStatusList)
-                            fileTransfer = FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId);
+                        var fileTransfer = FindFileTransfer(diskId, taskId);
                         if (fileTransfer == null)
                         {
                             shouldDeleteDdBoostFile = true;
@@ -170,9 +168,7 @@ namespace HyperV_Agent.FileTransfer
                         virtualDiskWriter.Write(buffer, 0, bytesRead);
                         offset += bytesRead;
 
-                        FileTransferStatus fileTransfer;
-                        lock (FileTransferStatusList)
-                            fileTransfer = FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId);
+                        var fileTransfer = FindFileTransfer(diskId, taskId);
                         if (fileTransfer == null)
                         {
                             downloadCanceled = true;
@@ -321,9 +317,7 @@ namespace HyperV_Agent.FileTransfer
         /// </summary>
         public static FileTransferStatus GetFileTransferStatus(string diskId, string taskId)
         {
-            lock (FileTransferStatusList)
-                return FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId) ??
-                        FileTransferStatus.GetFinishedStatus();
+            return FindFileTransfer(diskId, taskId) ?? FileTransferStatus.GetFinishedStatus();
         }
 
         /// <summary>
@@ -332,8 +326,7 @@ namespace HyperV_Agent.FileTransfer
         /// </summary>
         public static void CancelFileTransfer(string diskId, string taskId)
         {
-            lock (FileTransferStatusList)
-                FileTransferStatusList.RemoveAll(f => f.FileId == diskId && f.TaskId == taskId);
+            RemoveFileTransfer(diskId, taskId);
         }
 
         public void DownloadConfiguration(string exportConfigurationPath, string backupFileName)
@@ -403,6 +396,12 @@ namespace HyperV_Agent.FileTransfer
 
             // not used
             return 0;
+        }
+
+        private static FileTransferStatus FindFileTransfer(string diskId, string taskId)
+        {
+            lock (FileTransferStatusList)
+                return FileTransferStatusList.FirstOrDefault(f => f.FileId == diskId && f.TaskId == taskId);
         }
 
         private static void RemoveFileTransfer(string diskId, string taskId)
